@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -20,7 +21,7 @@ using System.Windows.Media.Imaging;
 
 namespace IssuesProvider
 {
-    public class InstanceWithRelations : Instance
+    public class NewInstanceWithRelations : Instance
     {
         /// <summary>
         /// Each relation holds only a moniker of the other instance. RelatedInstance below carries
@@ -263,8 +264,9 @@ namespace IssuesProvider
         {
             // Both lookups start at once on background tasks. Callers wait on them only through
             // Result. A null buddyCode sends an empty region.
-            ServiceUrl = ProviderUtils.GetUriByBuddi($"https://discovery.example/WebService/GetUrl?url=Forms.WSGService&region={(buddyCode!=null? buddyCode.ToString():"")}");
-            ImsUrl = ProviderUtils.GetUriByBuddi($"https://discovery.example/webservice/getUrl?url=1351&region={(buddyCode!= null ? buddyCode.ToString() : "")}");
+            var discovery = ConfigurationManager.AppSettings["DiscoveryUrl"] ?? "https://discovery.example";
+            ServiceUrl = ProviderUtils.GetUriByBuddi($"{discovery}/WebService/GetUrl?url=Forms.WSGService&region={(buddyCode!=null? buddyCode.ToString():"")}");
+            ImsUrl = ProviderUtils.GetUriByBuddi($"{discovery}/webservice/getUrl?url=1351&region={(buddyCode!= null ? buddyCode.ToString() : "")}");
             _sessionProvider = provider;
             // Any sign-in change invalidates the cached token, whatever the event's Change value.
             _sessionProvider.SignInStatusChanged += (o, e) => _token = null;
