@@ -128,6 +128,14 @@ namespace IssuesProvider.IrsModel
             }
         }
 
+        /// <summary>
+        /// Drops the loaded attachments, so the next read asks the service again.
+        /// </summary>
+        public void ResetAttachments()
+        {
+            _attachments = null;
+        }
+
         public IEnumerable<Comment> Comments
         {
             get

@@ -9,9 +9,7 @@ using System.Xml;
 using IssuesPresentation.Controls;
 using IssuesPresentation.Utils;
 using IssuesProvider;
-using IssuesProvider.IrsClient;
 using IssuesProvider.IrsModel;
-using IssuesProvider.IssuesModels;
 using System.Windows.Controls;
 using System.Linq.Expressions;
 using System.Collections;
@@ -529,9 +527,18 @@ namespace IssuesPresentation.FormRender
 			return IssueViewModel != null && IssueViewModel.CanSave;
 		}
 
+		/// <summary>
+		/// Reloads the issue from the service, drops the pending edits and shows the reloaded values.
+		/// </summary>
 		public void RevertCmdExecute(object parameter)
 		{
-			
+			if (!IssueViewModel.Issue.Reload())
+				return;
+			_changedInstance = null;
+			GridInstances = IssueViewModel.Issue.GetGridItems();
+			PropertyEditors.ForEach(pe => pe.DataConext = IssueViewModel);
+			HtmlFormPath = IssueViewModel.IssuesListViewModel.FormBuilder.BuildFormPage(_formDef, IssueViewModel.Issue).Replace('\\', '/');
+			_web.Navigate(HtmlFormPath);
 		}
 
 		public bool RevertCmdCanExecute(object parameter)
@@ -648,8 +655,8 @@ namespace IssuesPresentation.FormRender
 				return null;
 			try
 			{
-				var attachs = IssueViewModel.Attachments.Where(at => at.FileName.StartsWith(attachName) && at.FileName.EndsWith(attachExt))
-					.Select(at => Path.GetFileNameWithoutExtension(at.FileName));
+				var attachs = IssueViewModel.Attachments.Where(at => at.Name.StartsWith(attachName) && at.Name.EndsWith(attachExt))
+					.Select(at => Path.GetFileNameWithoutExtension(at.Name));
 				if (!attachs.Any())
 					return attachedFileName;
 				var indexes =
