@@ -84,6 +84,7 @@ namespace IssuesPresentation
 			Task.Factory.StartNew(() =>
 			{
 				Issue.ResetAttachments();
+				// Reading them loads them here, off the dispatcher.
 				Issue.Attachments.ToList();
 				IssuesListViewModel.CurrentApp.Dispatcher.Invoke(() => OnPropertyChanged(PropertySupport.ExtractPropertyName(() => Attachments)));
 			});

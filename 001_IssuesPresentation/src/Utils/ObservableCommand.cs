@@ -22,7 +22,25 @@ namespace IssuesPresentation.Utils
 
 		public CommandIds Id { get; private set; }
 
-		public event EventHandler CanExecuteChanged;
+		private EventHandler _canExecuteChanged;
+
+		/// <summary>
+		/// Raised by RaiseCanExecuteChanged, and whenever WPF suggests that commands be queried
+		/// again.
+		/// </summary>
+		public event EventHandler CanExecuteChanged
+		{
+			add
+			{
+				_canExecuteChanged += value;
+				CommandManager.RequerySuggested += value;
+			}
+			remove
+			{
+				_canExecuteChanged -= value;
+				CommandManager.RequerySuggested -= value;
+			}
+		}
 
 		public bool CanExecute(object parameter)
 		{
@@ -45,7 +63,7 @@ namespace IssuesPresentation.Utils
 
 		public void RaiseCanExecuteChanged()
 		{
-			var handler = CanExecuteChanged;
+			var handler = _canExecuteChanged;
 			if (null != handler)
 				handler(this, EventArgs.Empty);
 		}
