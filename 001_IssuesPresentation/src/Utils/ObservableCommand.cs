@@ -11,6 +11,7 @@ namespace IssuesPresentation.Utils
 		private readonly Func<object, bool> _canExecute;
 		private readonly Action<object> _execute;
 		private readonly ICommandObserver _observer;
+		private EventHandler _canExecuteChanged;
 
 		public ObservableCommand(Func<object, bool> canExecute, Action<object> execute, ICommandObserver observer, CommandIds id)
 		{
@@ -21,8 +22,6 @@ namespace IssuesPresentation.Utils
 		}
 
 		public CommandIds Id { get; private set; }
-
-		private EventHandler _canExecuteChanged;
 
 		/// <summary>
 		/// Raised by RaiseCanExecuteChanged, and whenever WPF suggests that commands be queried
