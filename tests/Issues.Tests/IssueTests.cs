@@ -22,7 +22,7 @@ namespace Issues.Tests
             Assert.Equal("Quality", instance.properties["_Classification"]);
             Assert.Equal("Civil", instance.properties["_Discipline"]);
             Assert.Equal("Crack", issue.Subject);
-            Assert.Equal("model.rvt", issue.ModelName);
+            Assert.Equal("Model A", issue.ModelName);
             Assert.Equal(instance.properties["_CreatedDate"], instance.properties["_ModifiedDate"]);
             var relation = instance.relationshipInstances.Single();
             Assert.Equal("FormData", relation.className);

@@ -33,7 +33,7 @@ namespace Issues.Tests
 
         public static Issue NewIssue()
         {
-            return new Issue("Defect", FormDefinition(), "Crack", "model.rvt", new IrsProject("repo"));
+            return new Issue("Defect", FormDefinition(), "Crack", "Model A", new IrsProject("repo"));
         }
     }
 }
