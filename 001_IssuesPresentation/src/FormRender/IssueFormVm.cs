@@ -255,10 +255,18 @@ namespace IssuesPresentation.FormRender
 				{
 					// Backslashes become forward slashes before navigating. The page is only built
 					// when _web was assigned before this setter runs.
-					HtmlFormPath = _issueViewModel.IssuesListViewModel.FormBuilder.BuildFormPage(_formDef, _issueViewModel.Issue).Replace('\\', '/');
-					_web.Navigate(HtmlFormPath);
+					ShowFormPage();
 				}
 			}
+		}
+
+		/// <summary>
+		/// Builds the issue's form page and shows it in the browser.
+		/// </summary>
+		private void ShowFormPage()
+		{
+			HtmlFormPath = _issueViewModel.IssuesListViewModel.FormBuilder.BuildFormPage(_formDef, _issueViewModel.Issue).Replace('\\', '/');
+			_web.Navigate(HtmlFormPath);
 		}
 
 		/// <summary>
@@ -537,8 +545,7 @@ namespace IssuesPresentation.FormRender
 			_changedInstance = null;
 			GridInstances = IssueViewModel.Issue.GetGridItems();
 			PropertyEditors.ForEach(pe => pe.DataConext = IssueViewModel);
-			HtmlFormPath = IssueViewModel.IssuesListViewModel.FormBuilder.BuildFormPage(_formDef, IssueViewModel.Issue).Replace('\\', '/');
-			_web.Navigate(HtmlFormPath);
+			ShowFormPage();
 		}
 
 		public bool RevertCmdCanExecute(object parameter)
