@@ -86,10 +86,9 @@ namespace IssuesProvider.IrsModel
             {
                 if (null == _definitionXml)
                 {
-                    // ASCII encoding turns non-ASCII characters into '?' before parsing.
                     _definitionXml = XDocument.Load(
                         JsonReaderWriterFactory.CreateJsonReader(
-                            Encoding.ASCII.GetBytes(DefinitionString), new XmlDictionaryReaderQuotas())).ToXmlDocument();
+                            Encoding.UTF8.GetBytes(DefinitionString), new XmlDictionaryReaderQuotas())).ToXmlDocument();
                 }
 
                 return _definitionXml;

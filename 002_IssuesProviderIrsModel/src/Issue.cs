@@ -458,9 +458,7 @@ namespace IssuesProvider.IrsModel
             foreach (var prop in gridProps)
                 foreach (var m in prop.Value as System.Collections.ArrayList)
                 {
-                    // This test uses a double underscore, "__multi", while ConvertMultToString
-                    // uses "_multi".
-                    if (prop.Key.EndsWith("__multi") || prop.Key.StartsWith("multi_"))
+                    if (prop.Key.EndsWith("_multi") || prop.Key.StartsWith("multi_"))
                         continue;
                     var gridItem = m as Dictionary<string, object>;
                     var instance = IssuesProvider.Instance.FromPropertiesWithId(prop.Key, Instance.schemaName, gridItem);

@@ -9,7 +9,7 @@ namespace Issues.Tests
         public const string Definition = @"{""Form"":{""Width"":640,""Height"":480,
  ""Controls"":[{""Panel"":{""Children"":[
   {""LabeledControl"":{""ElementId"":""e1"",""Label"":{""Label"":{""DisplayLabel"":""Subject:""}},""Control"":{""TextBox"":{}},""IsRequired"":true,""Binding"":""_Subject""}},
-  {""LabeledControl"":{""ElementId"":""e2"",""Label"":{""Label"":{""DisplayLabel"":""Priority""}},""Control"":{""ComboBox"":{},""ListItems"":""Low,High""},""Binding"":""Priority""}},
+  {""LabeledControl"":{""ElementId"":""e2"",""Label"":{""Label"":{""DisplayLabel"":""Priorité""}},""Control"":{""ComboBox"":{},""ListItems"":""Low,High""},""Binding"":""Priority""}},
   {""LabeledControl"":{""ElementId"":""e3"",""Label"":{""Label"":{""DisplayLabel"":""Parts""}},""Control"":{""Grid"":{},""ListItems"":""Part,Qty""},""Binding"":""Parts""}},
   {""Image"":{""ImageId"":""logo""}}]}}],
  ""DataBindings"":[{""DataBinding"":{""ElementId"":""e1"",""Binding"":""_Subject"",""DisplayLabel"":""Subject""}},

@@ -253,6 +253,8 @@ namespace IssuesProvider
                 catch (WebException ex)
                 {
                     response = ex.Response as HttpWebResponse;
+                    if (null != response)
+                        response.Close();
                     if (null != _sessionProvider)
                         _sessionProvider.LogMessage("Cannot obtain service adresses", LogSeverity.Error, ex:ex);
                 }
