@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -90,8 +91,8 @@ namespace IssuesPresentation.FormRender
 		public ObservableCommand ReloadAttachmentsCmd { get; set; }
 
 		#endregion
-		private readonly Dictionary<string, object> _imageSync = new Dictionary<string, object>();
-		private readonly Dictionary<string, string> _imagePaths = new Dictionary<string, string>();
+		private readonly ConcurrentDictionary<string, object> _imageSync = new ConcurrentDictionary<string, object>();
+		private readonly ConcurrentDictionary<string, string> _imagePaths = new ConcurrentDictionary<string, string>();
 		private ObservableCollection<LabeledControlVM> _propertyWithValues = new ObservableCollection<LabeledControlVM>();
 
 		public IssueFormVm(FormDefinition formDef)
@@ -238,7 +239,7 @@ namespace IssuesPresentation.FormRender
 				_initEditors.ContinueWith(t =>
 				{
 					PropertyEditors.ForEach(pe => pe.DataConext = value);
-					IssueViewModel.IssuesListViewModel.CurrentApp.Dispatcher.Invoke(() =>
+					ProviderUtils.CurrentApp.Dispatcher.Invoke(() =>
 					{
 						_propertyWithValues.Clear();
 						foreach (var pe in PropertyEditors.ToList().Where(pe => pe != null && !string.IsNullOrEmpty(pe.Value as string)))
@@ -249,8 +250,8 @@ namespace IssuesPresentation.FormRender
 				// Commands capture the current IssueViewModel, so they are rebuilt on every
 				// assignment.
 				CreateCommands();
-				IssueClassName = value.Issue.Instance.className;
-				GridInstances = value.Issue.GetGridItems();
+				IssueClassName = null != value ? value.Issue.Instance.className : null;
+				GridInstances = null != value ? value.Issue.GetGridItems() : null;
 				if(_issueViewModel != null && null != _web)
 				{
 					// Backslashes become forward slashes before navigating. The page is only built
@@ -331,10 +332,8 @@ namespace IssuesPresentation.FormRender
 		/// </summary>
 		public bool GetStaticImage(string imageId)
 		{
-			if (!_imageSync.ContainsKey(imageId))
-				_imageSync[imageId] = new object();
 			string urlPath;
-			lock(_imageSync[imageId])
+			lock(_imageSync.GetOrAdd(imageId, id => new object()))
 			{
 				if (_imagePaths.ContainsKey(imageId))
 					return true;
@@ -374,23 +373,23 @@ namespace IssuesPresentation.FormRender
 						continue;
 					}
 					IssueViewModel.Issue.Instance.properties[p.Key] = p.Value;
-					// The grid property name comes from GridItemsClass, falling back to the class
-					// of the first grid row. The stored ArrayList is reused if present, otherwise
-					// a new one is created.
-					var gridItem = IssueViewModel.Issue.GridItemsClass;
-					if (string.IsNullOrEmpty(gridItem) && GridInstances.Any())
-						gridItem = GridInstances.FirstOrDefault().className;
-					if (!string.IsNullOrEmpty(gridItem))
-					{
-						ArrayList updatedGrid = null;
-						if (IssueViewModel.Issue.Instance.properties.ContainsKey(gridItem))
-							updatedGrid = IssueViewModel.Issue.Instance.properties[gridItem] as ArrayList;
-						if (null == updatedGrid)
-							updatedGrid = new ArrayList();
-						UpdateFromGrid(updatedGrid, GridInstances);
-						IssueViewModel.Issue.Instance.properties[gridItem] = updatedGrid;
-					}
 				}
+			}
+			// The grid property name comes from GridItemsClass, falling back to the class
+			// of the first grid row. The stored ArrayList is reused if present, otherwise
+			// a new one is created.
+			var gridItem = IssueViewModel.Issue.GridItemsClass;
+			if (string.IsNullOrEmpty(gridItem) && GridInstances.Any())
+				gridItem = GridInstances.FirstOrDefault().className;
+			if (!string.IsNullOrEmpty(gridItem))
+			{
+				ArrayList updatedGrid = null;
+				if (IssueViewModel.Issue.Instance.properties.ContainsKey(gridItem))
+					updatedGrid = IssueViewModel.Issue.Instance.properties[gridItem] as ArrayList;
+				if (null == updatedGrid)
+					updatedGrid = new ArrayList();
+				UpdateFromGrid(updatedGrid, GridInstances);
+				IssueViewModel.Issue.Instance.properties[gridItem] = updatedGrid;
 			}
 		}
 
@@ -479,6 +478,7 @@ namespace IssuesPresentation.FormRender
 			SaveCmd.RaiseCanExecuteChanged();
 			RevertCmd.RaiseCanExecuteChanged();
 			AddCommentCmd.RaiseCanExecuteChanged();
+			AddAttachmentCmd.RaiseCanExecuteChanged();
 			CaptureAttachmentCmd.RaiseCanExecuteChanged();
 			ReloadAttachmentsCmd.RaiseCanExecuteChanged();
 			OnPropertyChanged(PropertySupport.ExtractPropertyName(() => CanEditComments));
