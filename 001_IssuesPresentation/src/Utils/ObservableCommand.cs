@@ -11,7 +11,6 @@ namespace IssuesPresentation.Utils
 		private readonly Func<object, bool> _canExecute;
 		private readonly Action<object> _execute;
 		private readonly ICommandObserver _observer;
-		private EventHandler _canExecuteChanged;
 
 		public ObservableCommand(Func<object, bool> canExecute, Action<object> execute, ICommandObserver observer, CommandIds id)
 		{
@@ -23,23 +22,7 @@ namespace IssuesPresentation.Utils
 
 		public CommandIds Id { get; private set; }
 
-		/// <summary>
-		/// Raised by RaiseCanExecuteChanged, and whenever WPF suggests that commands be queried
-		/// again.
-		/// </summary>
-		public event EventHandler CanExecuteChanged
-		{
-			add
-			{
-				_canExecuteChanged += value;
-				CommandManager.RequerySuggested += value;
-			}
-			remove
-			{
-				_canExecuteChanged -= value;
-				CommandManager.RequerySuggested -= value;
-			}
-		}
+		public event EventHandler CanExecuteChanged;
 
 		public bool CanExecute(object parameter)
 		{
@@ -62,7 +45,7 @@ namespace IssuesPresentation.Utils
 
 		public void RaiseCanExecuteChanged()
 		{
-			var handler = _canExecuteChanged;
+			var handler = CanExecuteChanged;
 			if (null != handler)
 				handler(this, EventArgs.Empty);
 		}
