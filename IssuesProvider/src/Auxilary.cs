@@ -220,7 +220,7 @@ namespace IssuesProvider
             // Runs on a thread-pool task. It yields null when the body is empty, the result has no
             // string "url", or a WebException occurs. In those cases ServiceUrl.Result is null for
             // every later request.
-            return Task.Factory.StartNew<Uri>(new Func<Uri>(() =>
+            return Task.Factory.StartNew<Uri>(() =>
             {
                 HttpWebRequest request = WebRequest.Create(buddiRequest) as HttpWebRequest;
                 request.Method = "GET";
@@ -259,7 +259,7 @@ namespace IssuesProvider
                         _sessionProvider.LogMessage("Cannot obtain service adresses", LogSeverity.Error, ex:ex);
                 }
                 return null;
-            }));
+            });
         }
 
         public static void Initialise(int? buddyCode, IClientServices provider)
@@ -386,9 +386,7 @@ namespace IssuesProvider
             // and closes the request stream before GetResponse.
             if (null != stringData)
             {
-                Stream charge = httpWebRequest.GetRequestStream();
-
-                using (StreamWriter stOut = new StreamWriter(charge))
+                using (StreamWriter stOut = new StreamWriter(httpWebRequest.GetRequestStream()))
                 {
                     stOut.Write(stringData);
                 }
@@ -424,16 +422,16 @@ namespace IssuesProvider
                 {
                     try
                     {
-                        using (MemoryStream stream2 = GetStreamCopy(stream))
+                        using (MemoryStream streamCopy = GetStreamCopy(stream))
                         {
                             // GetStreamCopy leaves the position at the end, so it must be rewound
                             // before decoding or copying.
-                            stream2.Seek(0, SeekOrigin.Begin);
+                            streamCopy.Seek(0, SeekOrigin.Begin);
                             if (isImage)
                             {
                                 var image = new BitmapImage();
                                 image.BeginInit();
-                                image.StreamSource = stream2;
+                                image.StreamSource = streamCopy;
                                 // OnLoad decodes the whole image during EndInit. That lets the
                                 // memory stream be disposed when the using block ends.
                                 image.CacheOption = BitmapCacheOption.OnLoad;
@@ -444,15 +442,15 @@ namespace IssuesProvider
                                 result.Image = image;
                             }
                             else
-                                result.File = stream2.ToArray();
+                                result.File = streamCopy.ToArray();
                         }
                     }
-                    catch (Exception exception1)
+                    catch (Exception ex)
                     {
                         result.Image = null;
                         result.File = null;
                         if (null != _sessionProvider)
-                            _sessionProvider.LogMessage("Cant get responce stream", LogSeverity.Error, ex: exception1);
+                            _sessionProvider.LogMessage("Cant get responce stream", LogSeverity.Error, ex: ex);
                     }
                 }
                 else
@@ -467,11 +465,11 @@ namespace IssuesProvider
                             result.ResponseString = Task.FromResult(reader.ReadToEnd());
                         }
                     }
-                    catch (Exception exception2)
+                    catch (Exception ex)
                     {
                         result.ResponseString = null;
                         if (null != _sessionProvider)
-                            _sessionProvider.LogMessage("Cant get responce stream", LogSeverity.Error, ex: exception2);
+                            _sessionProvider.LogMessage("Cant get responce stream", LogSeverity.Error, ex: ex);
                     }
                 }
             }
@@ -536,7 +534,7 @@ namespace IssuesProvider
                             {
                                 break;
                             }
-                            byte[] emptyBuffer = new byte[32768];
+                            byte[] chunkBuffer = new byte[32768];
                             while (response.StatusCode == (HttpStatusCode)308)
                             {
                                 // With no Range header, the service holds nothing yet, so sending
@@ -553,8 +551,8 @@ namespace IssuesProvider
                                 fileStream.Position = newPosition;
                                 // Chunks are at most 32768 bytes. The buffer is reused, so only
                                 // the first "readed" bytes belong to this chunk.
-                                int readed = fileStream.Read(emptyBuffer, 0, 32768);
-                                content = new ByteArrayContent(emptyBuffer, 0, readed);
+                                int readed = fileStream.Read(chunkBuffer, 0, chunkBuffer.Length);
+                                content = new ByteArrayContent(chunkBuffer, 0, readed);
                                 // Content-Range end is inclusive. For a 100000-byte file, the
                                 // chunk at 65536 covers 65536-98303/100000, and the final chunk is
                                 // 98304-99999/100000.
@@ -611,19 +609,17 @@ namespace IssuesProvider
                 return;
 
             // Frame 1 is the method that created the logger, because frame 0 is this constructor.
-            var r = stackTrace.GetFrame(1);
+            var method = stackTrace.GetFrame(1).GetMethod();
 
-            var m = r.GetMethod();
-
-            if (null == m)
+            if (null == method)
                 return;
 
-            if (m.DeclaringType != null)
-                this._where = m.DeclaringType.Name;
+            if (method.DeclaringType != null)
+                this._where = method.DeclaringType.Name;
 
             // When DeclaringType is null, the name starts with "." followed by the method name.
             this._where += @".";
-            this._where += m.Name;
+            this._where += method.Name;
 
             if (null != ProviderUtils._sessionProvider)
                 ProviderUtils._sessionProvider.LogMessage(new String(' ', level) + "->" + this._where);
