@@ -97,15 +97,7 @@ namespace IssuesProvider.IrsModel
 
         public string DefinitionString
         {
-            get
-            {
-                var content = _instance.properties["Definition"] as string;
-
-                if (null == content)
-                    return null;
-
-                return content;
-            }
+            get { return _instance.properties["Definition"] as string; }
         }
 
         /// <summary>
@@ -116,8 +108,7 @@ namespace IssuesProvider.IrsModel
             get
             {
                 JavaScriptSerializer serializer = new JavaScriptSerializer();
-                var jo = serializer.Deserialize<DefFormWrapper>(DefinitionString);
-                return jo.Form;
+                return serializer.Deserialize<DefFormWrapper>(DefinitionString).Form;
             }
         }
 

@@ -50,12 +50,11 @@ namespace IssuesProvider.IrsModel
 
             // A loaded issue takes its form id from its first relation, whatever that relation's
             // class is.
-            var i = instance as InstanceWithRelatedInstance;
-            if (i != null)
-                if (i.relationshipInstances.Any())
+            var withRelations = instance as InstanceWithRelatedInstance;
+            if (withRelations != null)
+                if (withRelations.relationshipInstances.Any())
                 {
-                    var j = i.relationshipInstances.First();
-                    _formId = j.relatedInstance.instanceId;
+                    _formId = withRelations.relationshipInstances.First().relatedInstance.instanceId;
                 }
         }
 
@@ -160,12 +159,11 @@ namespace IssuesProvider.IrsModel
             get
             {
                 var response = IrsClient.GetAuditTrail(this);
-                var records = response.InstancesWithRelatedInstance.instances.Any()
+                return response.InstancesWithRelatedInstance.instances.Any()
                               ? response.InstancesWithRelatedInstance.instances.First()
                                     .relationshipInstances.Where(at => at.relatedInstance.IsAuditRecord)
                                     .Select(at => at.relatedInstance.AuditRecord).ToList()
                               : new List<AuditRecord>();
-                return records;
             }
         }
 
@@ -192,7 +190,7 @@ namespace IssuesProvider.IrsModel
                 // Runs on the UI dispatcher because it logs and shows a message box.
                 ProviderUtils.CurrentApp.Dispatcher.Invoke(new Action(()=>
                     {
-                        ((IMessageProvider)ProviderUtils._sessionProvider).LogMessage(
+                        ProviderUtils._sessionProvider.LogMessage(
                             LocalizedStrings.FailedToCreateAttachmentMessage + responseRes["errorMessage"],
                             LogSeverity.Warning, false, null);
                         IrsClient.MsgProvider.MsgBox(responseRes["errorMessage"],
@@ -258,7 +256,7 @@ namespace IssuesProvider.IrsModel
                         ProviderUtils.CurrentApp.Dispatcher.Invoke(
                             new Action(
                                 () =>
-                                ((IMessageProvider)ProviderUtils._sessionProvider).LogMessage(
+                                ProviderUtils._sessionProvider.LogMessage(
                                     string.Format(LocalizedStrings.FailedToGetNativeFormForIssue_0_,
                                                   _instance.properties["_IdNumber"], cls.DisplayName),
                                     LogSeverity.Warning, true, null)));
@@ -382,13 +380,12 @@ namespace IssuesProvider.IrsModel
 
         private Dictionary<string, object> FromPoint(Point3D point)
         {
-            var result = new Dictionary<string, object>
+            return new Dictionary<string, object>
                 {
                     {"x", point.X},
                     {"y", point.Y},
                     {"z", point.Z}
                 };
-            return result;
         }
 
         public Point3D MinPoint
@@ -456,11 +453,11 @@ namespace IssuesProvider.IrsModel
             List<Instance> items = new List<Instance>();
             var gridProps = _instance.properties.Where(p => p.Value is System.Collections.ArrayList);
             foreach (var prop in gridProps)
-                foreach (var m in prop.Value as System.Collections.ArrayList)
+                foreach (var row in prop.Value as System.Collections.ArrayList)
                 {
                     if (prop.Key.EndsWith("_multi") || prop.Key.StartsWith("multi_"))
                         continue;
-                    var gridItem = m as Dictionary<string, object>;
+                    var gridItem = row as Dictionary<string, object>;
                     var instance = IssuesProvider.Instance.FromPropertiesWithId(prop.Key, Instance.schemaName, gridItem);
                     items.Add(instance);
                 }
@@ -473,7 +470,7 @@ namespace IssuesProvider.IrsModel
         public string AsJsonListForRender()
         {
             var serializer = new JavaScriptSerializer();
-            var instances = new System.Collections.Generic.List<Instance> {_instance};
+            var instances = new List<Instance> {_instance};
             instances.AddRange(GetGridItems());
             return
                 serializer.Serialize(new InstanceListWrapper
