@@ -33,19 +33,15 @@ namespace IssuesPresentation.FormRender
 			// edits.
 			set
 			{
-				if (((InstanceMoniker)value).className == IssueClassName)
+				if (value.className == IssueClassName)
 					_changedInstance = value;
 				else
 				{
-					var foundInstance = GridInstances.FirstOrDefault(i =>
-						((InstanceMoniker)i).instanceId == ((InstanceMoniker)value).instanceId);
+					var foundInstance = GridInstances.FirstOrDefault(i => i.instanceId == value.instanceId);
 
 					if (null != foundInstance)
-					{
-						var instance = GridInstances[GridInstances.IndexOf(foundInstance)];
 						foreach (var pair in value.properties)
-							instance.properties[pair.Key] = pair.Value;
-					}
+							foundInstance.properties[pair.Key] = pair.Value;
 				}
 				if (null != IssueViewModel)
 					IssueViewModel.HaveEditingChanges = true;
@@ -58,10 +54,9 @@ namespace IssuesPresentation.FormRender
 
 		public void AddGridInstance(Instance instance)
 		{
-			var grid = GridInstances;
 			// The copied row keeps only "id". Its class and schema are read from the source's
 			// "class" and "schema" properties, which must be present.
-			grid.Add(new Instance
+			GridInstances.Add(new Instance
 			{
 				instanceId = instance.instanceId,
 				className = instance.properties["class"].ToString(),
@@ -72,11 +67,10 @@ namespace IssuesPresentation.FormRender
 
 		public void RemoveGridInstance(Instance instance)
 		{
-			var foundInstance = GridInstances.FirstOrDefault(i =>
-				((InstanceMoniker)i).instanceId == ((InstanceMoniker)instance).instanceId);
+			var foundInstance = GridInstances.FirstOrDefault(i => i.instanceId == instance.instanceId);
 
 			if (null != foundInstance)
-				GridInstances.RemoveAt(GridInstances.IndexOf(foundInstance));
+				GridInstances.Remove(foundInstance);
 		}
 
 		public ImageProvider ImageProvider { get; set; }
@@ -401,7 +395,7 @@ namespace IssuesPresentation.FormRender
 		/// </summary>
 		private void UpdateFromGrid(ArrayList origGrid, List<Instance> rowInstances)
 		{
-			foreach (var rowInstance in GridInstances)
+			foreach (var rowInstance in rowInstances)
 			{
 				Dictionary<string, object> origRow = null;
 				foreach (var origGridItem in origGrid)
@@ -583,16 +577,16 @@ namespace IssuesPresentation.FormRender
 			// picker opens again.
 			while(true)
 			{
-				var files = IssueViewModel.IssuesListViewModel.SelectFileProvider.SelectFile(LocalizedStrings.IssueFormVm_AddAttachmentCmdExecute_Select_document_to_attach,
+				var filePath = IssueViewModel.IssuesListViewModel.SelectFileProvider.SelectFile(LocalizedStrings.IssueFormVm_AddAttachmentCmdExecute_Select_document_to_attach,
 					LocalizedStrings.IssueFormVm_AddAttachmentCmdExecute_All_Files, new []{"*.*"}.ToList());
-				if (string.IsNullOrEmpty(files))
+				if (string.IsNullOrEmpty(filePath))
 					return;
 				// The extension is lowercased and prefixed with "*" to match the SupportedImgExt
 				// entries, so "Shot.PNG" is checked as "*.png".
-				if (!ImageHelper.SupportedImgExt.ToList().Contains("*" + System.IO.Path.GetExtension(files).ToLower()))
+				if (!ImageHelper.SupportedImgExt.ToList().Contains("*" + Path.GetExtension(filePath).ToLower()))
 				{
-					var bytes = File.ReadAllBytes(files);
-					var newName = GetAvailableAttachName(Path.GetFileName(files));
+					var bytes = File.ReadAllBytes(filePath);
+					var newName = GetAvailableAttachName(Path.GetFileName(filePath));
 					if (!string.IsNullOrEmpty(newName))
 						IssueViewModel.AddAttachment(newName, string.Empty, bytes);
 					else
@@ -602,7 +596,7 @@ namespace IssuesPresentation.FormRender
 				}
 				else
 				{
-					var uri = new Uri(files);
+					var uri = new Uri(filePath);
 					BitmapImage bmpImg;
 					try
 					{
@@ -621,7 +615,7 @@ namespace IssuesPresentation.FormRender
 					var bytes = ImageEditor.EditImage(bmpImg);
 					if (null != bytes)
 					{
-						var newName = GetAvailableAttachName(Path.GetFileName(files));
+						var newName = GetAvailableAttachName(Path.GetFileName(filePath));
 						if (!string.IsNullOrEmpty(newName))
 							IssueViewModel.AddAttachment(newName, string.Empty, bytes);
 						else
