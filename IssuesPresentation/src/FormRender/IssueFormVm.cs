@@ -229,7 +229,8 @@ namespace IssuesPresentation.FormRender
 
 				// Runs after the background editor build, so PropertyEditors exists before
 				// DataConext is set. PropertyWithValues is bound to the UI, so it is rebuilt on
-				// the dispatcher and keeps only editors with a non-empty string value.
+				// the dispatcher and keeps only editors with a non-empty string value. The audit
+				// trail is initialised there too, once the labels of the binding map exist.
 				_initEditors.ContinueWith(t =>
 				{
 					PropertyEditors.ForEach(pe => pe.DataConext = value);
@@ -238,9 +239,9 @@ namespace IssuesPresentation.FormRender
 						_propertyWithValues.Clear();
 						foreach (var pe in PropertyEditors.ToList().Where(pe => pe != null && !string.IsNullOrEmpty(pe.Value as string)))
 							_propertyWithValues.Add(pe);
+						AuditTrailVm.Init(value, _auditTrailGrid, _propNames);
 					});
 				});
-				AuditTrailVm.Init(_issueViewModel, _auditTrailGrid, _propNames);
 				// Commands capture the current IssueViewModel, so they are rebuilt on every
 				// assignment.
 				CreateCommands();
